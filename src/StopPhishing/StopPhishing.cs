@@ -22,6 +22,7 @@ using AddinExpress.MSO;
 using SocketIOClient;
 using HtmlAgilityPack;
 using K4os.Hash.xxHash;
+using BlockingCollectionQueue = ObveNo.userReportsDB.BlockingCollectionQueueForDB;
 
 
 namespace StopPhishing
@@ -508,6 +509,7 @@ namespace StopPhishing
                                             // hash.
                                             Array.Resize(ref linkIdArray, linkIdArray.Length+1);
                                             linkIdArray[linkIdArray.Length-1] = linkId ;
+                                            hashLinkArray[urlHash] = linkIdArray;
                                         }
                                         else
                                         {
@@ -935,7 +937,7 @@ namespace StopPhishing
 
                     var client = new System.Net.Http.HttpClient();
                     client.Timeout = TimeSpan.FromMinutes(2);
-                    string url = "https://api.example/api/stopphishing_beta?hash32_gsb_base=" + urlHash;
+                    string url = Resources.UrlCheckHostHash + urlHash;
 
                     // The request carries the installation ID from settings.
                     client.DefaultRequestHeaders.Add("Valbemex-id", Settings.Default.GadgetID);

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using ObveNo.Properties;
+using StopPhishing;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ObveNo.Tests
+{
+    /// <summary>
+    /// Reaches the private state of stopPhishing, and puts it, the settings and the files back
+    /// as a fresh start has them.
+    /// </summary>
+    internal static class TestState
+    {
+        internal static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(stopPhishing).Assembly.CodeBase).LocalPath);
+        internal static readonly string UrlDb = Path.Combine(Bin, "urldb.bin");
+
+        internal static T Field<T>(string name)
+        {
+            return (T)typeof(stopPhishing).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        internal static object Call(string name, params object[] args)
+        {
+            return typeof(stopPhishing).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        internal static Dictionary<uint, uint[]> HashLinkArray { get { return Field<Dictionary<uint, uint[]>>("hashLinkArray"); } }
+        internal static Dictionary<uint, uint> HashLinkById { get { return Field<Dictionary<uint, uint>>("hashLinkById"); } }
+
+        internal static void Reset()
+        {
+            stopPhishing.Stop();
+            HashLinkArray.Clear();
+            HashLinkById.Clear();
+            Field<HashSet<uint>>("hashLinkFalsePositive").Clear();
+            Field<HashSet<string>>("lastPhishingUris").Clear();
+            Field<HashSet<uint>>("lastPhishingHash").Clear();
+            Field<Dictionary<uint, Newtonsoft.Json.Linq.JObject>>("checkHostHashCache").Clear();
+            typeof(stopPhishing).GetField("shutdown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Settings.Default.Reset();
+            File.Delete(UrlDb);
+        }
+    }
+}
