@@ -32,9 +32,22 @@ namespace ObveNo.Tests
         internal static Dictionary<uint, uint[]> HashLinkArray { get { return Field<Dictionary<uint, uint[]>>("hashLinkArray"); } }
         internal static Dictionary<uint, uint> HashLinkById { get { return Field<Dictionary<uint, uint>>("hashLinkById"); } }
 
+        /// <summary>
+        /// Waits until the database queue has run the jobs queued so far.
+        /// </summary>
+        internal static void Drain()
+        {
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                userReportsDB.BlockingCollectionQueueForDB.Enqueue(done.Set);
+                Assert.True(done.Wait(30000));
+            }
+        }
+
         internal static void Reset()
         {
             stopPhishing.Stop();
+            Drain();
             HashLinkArray.Clear();
             HashLinkById.Clear();
             Field<HashSet<uint>>("hashLinkFalsePositive").Clear();
@@ -42,7 +55,9 @@ namespace ObveNo.Tests
             Field<HashSet<uint>>("lastPhishingHash").Clear();
             Field<Dictionary<uint, Newtonsoft.Json.Linq.JObject>>("checkHostHashCache").Clear();
             typeof(stopPhishing).GetField("shutdown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            Settings.Default.Reset();
+            foreach (System.Configuration.SettingsProperty p in Settings.Default.Properties)
+                Settings.Default[p.Name] = System.ComponentModel.TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
+            Settings.Default.Save();
             File.Delete(UrlDb);
         }
     }
