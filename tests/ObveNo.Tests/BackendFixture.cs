@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -33,17 +34,21 @@ namespace ObveNo.Tests
 
         private static bool Answers()
         {
-            try { return client.GetAsync(Url + "/api/version").Result.IsSuccessStatusCode; }
+            try { return Task.Run(() => client.GetAsync(Url + "/api/version")).Result.IsSuccessStatusCode; }
             catch { return false; }
         }
 
+        // Off the calling thread, so that a UI thread's context cannot block the answer.
         internal static JToken Admin(string path, object body = null)
         {
-            var response = body == null
-                ? client.GetAsync(Url + path).Result
-                : client.PostAsync(Url + path, new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json")).Result;
-            response.EnsureSuccessStatusCode();
-            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
+            return Task.Run(async () =>
+            {
+                var response = body == null
+                    ? await client.GetAsync(Url + path)
+                    : await client.PostAsync(Url + path, new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json"));
+                response.EnsureSuccessStatusCode();
+                return JToken.Parse(await response.Content.ReadAsStringAsync());
+            }).Result;
         }
 
         internal static bool Eventually(Func<bool> condition, int seconds)

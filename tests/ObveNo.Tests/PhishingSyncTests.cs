@@ -33,6 +33,9 @@ namespace ObveNo.Tests
             stopPhishing.Start();
             Assert.True(BackendFixture.Eventually(() => TestState.HashLinkArray.ContainsKey(Hash(Listed))
                 && Settings.Default.latestTimeStamp > 0 && TestState.Field<bool>("socketConnected"), 30), "no sync");
+            // the update asked for after connecting may still be on its way
+            System.Threading.Thread.Sleep(500);
+            TestState.Drain();
         }
 
         private static HashSet<string> Check(params string[] urls)

@@ -29,6 +29,15 @@ namespace ObveNo.Tests
             return typeof(stopPhishing).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }
 
+        static TestState()
+        {
+            // each run starts from the settings' defaults
+            string settings = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            foreach (string company in Directory.GetDirectories(settings))
+                foreach (string folder in Directory.GetDirectories(company, "ObveNo.Tests*"))
+                    Directory.Delete(folder, true);
+        }
+
         internal static Dictionary<uint, uint[]> HashLinkArray { get { return Field<Dictionary<uint, uint[]>>("hashLinkArray"); } }
         internal static Dictionary<uint, uint> HashLinkById { get { return Field<Dictionary<uint, uint>>("hashLinkById"); } }
 
@@ -55,9 +64,14 @@ namespace ObveNo.Tests
             Field<HashSet<uint>>("lastPhishingHash").Clear();
             Field<Dictionary<uint, Newtonsoft.Json.Linq.JObject>>("checkHostHashCache").Clear();
             typeof(stopPhishing).GetField("shutdown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            foreach (System.Configuration.SettingsProperty p in Settings.Default.Properties)
-                Settings.Default[p.Name] = System.ComponentModel.TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
-            Settings.Default.Save();
+            // on the queue's thread, where the sync saves the settings too
+            userReportsDB.BlockingCollectionQueueForDB.Enqueue(() =>
+            {
+                foreach (System.Configuration.SettingsProperty p in Settings.Default.Properties)
+                    Settings.Default[p.Name] = System.ComponentModel.TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
+                Settings.Default.Save();
+            });
+            Drain();
             File.Delete(UrlDb);
         }
     }

@@ -131,6 +131,28 @@ namespace ObveNo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to This mail holds links known as phishing:
+        ///
+        ///{0}
+        ///
+        ///Do not click them. Is this mail wrongly flagged as phishing?.
+        /// </summary>
+        internal static string phishingWarningText {
+            get {
+                return ResourceManager.GetString("phishingWarningText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phishing warning.
+        /// </summary>
+        internal static string phishingWarningTitle {
+            get {
+                return ResourceManager.GetString("phishingWarningTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to /sync/v4.
         /// </summary>
         internal static string ProxyPath {
@@ -244,6 +266,15 @@ namespace ObveNo.Properties {
         internal static string UrlUpdateStopPhishingPreprod {
             get {
                 return ResourceManager.GetString("UrlUpdateStopPhishingPreprod", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to http://127.0.0.1:8517/api/version.
+        /// </summary>
+        internal static string UrlVersion {
+            get {
+                return ResourceManager.GetString("UrlVersion", resourceCulture);
             }
         }
     }
