@@ -42,6 +42,7 @@ namespace ObveNo
 
         private System.ComponentModel.IContainer components;
         private ADXRibbonButton settingsButton;
+        private ADXRibbonButton reportsButton;
         private ADXOutlookAppEvents outlookAppEvents;
 
         /// <summary>
@@ -52,12 +53,18 @@ namespace ObveNo
         {
             this.components = new System.ComponentModel.Container();
             this.settingsButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
+            this.reportsButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
             this.outlookAppEvents = new AddinExpress.MSO.ADXOutlookAppEvents(this.components);
             // 
             // settingsButton
             // 
             this.settingsButton.Caption = "Settings";
             this.settingsButton.OnClick += new System.EventHandler(this.settingsButton_OnClick);
+            // 
+            // reportsButton
+            // 
+            this.reportsButton.Caption = "My reports";
+            this.reportsButton.OnClick += new System.EventHandler(this.reportsButton_OnClick);
             // 
             // outlookAppEvents
             // 
@@ -123,6 +130,13 @@ namespace ObveNo
         private void settingsButton_OnClick(object sender, EventArgs e)
         {
             new ParametersForm().ShowDialog();
+        }
+
+        private void reportsButton_OnClick(object sender, EventArgs e)
+        {
+            if (userReportsDB.reportsForm == null) userReportsDB.reportsForm = new OutlookAddIn1.ReportsForm();
+            userReportsDB.reportsForm.Show();
+            userReportsDB.reportsForm.BringToFront();
         }
 
         private void outlookAppEvents_ExplorerSelectionChange(object sender, object explorer)

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using ObveNo;
 
 namespace OutlookAddIn1
 {
@@ -7,6 +8,12 @@ namespace OutlookAddIn1
         public ReportsForm()
         {
             InitializeComponent();
+            reportsGrid.DataSource = userReportsDB.bindableReportsList;
+        }
+
+        private void ReportsForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            userReportsDB.reportsForm = null;
         }
     }
 }

@@ -13,6 +13,9 @@ using System.ComponentModel;
 using System.Runtime.ExceptionServices;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
 
 namespace ObveNo
 {
@@ -113,10 +116,45 @@ namespace ObveNo
         }
 
         private void OnReportUpdateHandler(object sender, StopPhishing.stopPhishing.onReportUpdateEventArgs eventArg) {
+            userReport report = eventArg.update.ToObject<userReport>();
+            BlockingCollectionQueueForDB.Enqueue(() =>
+            {
+                if (reportsMem.ContainsKey(report.id)) UpdateReport(report);
+                else AddReport(report);
+            });
+        }
+
+        // Runs a change of bindableReportsList on the thread of the open reports window, if any.
+        private static void changeList(Action change)
+        {
+            if (reportsForm != null && !reportsForm.IsDisposed && reportsForm.InvokeRequired) reportsForm.Invoke(change);
+            else change();
+        }
+
+        private static SQLiteCommand command(string sql, userReport report)
+        {
+            SQLiteCommand command = new SQLiteCommand(sql, dbConnection);
+            command.Parameters.AddWithValue("@id", report.id);
+            command.Parameters.AddWithValue("@dateTime", report.dateTime.ToString("o"));
+            command.Parameters.AddWithValue("@feedbackTime", report.feedbackTime.HasValue ? (object)report.feedbackTime.Value.ToString("o") : DBNull.Value);
+            command.Parameters.AddWithValue("@sender", report.sender);
+            command.Parameters.AddWithValue("@subject", report.subject);
+            command.Parameters.AddWithValue("@status", report.status);
+            command.Parameters.AddWithValue("@statusToDisplay", report.statusToDisplay);
+            return command;
         }
 
         private void openDatabase()
         {
+            string path = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "userReports.db");
+            dbConnection = new SQLiteConnection("Data Source=" + path);
+            dbConnection.Open();
+            using (SQLiteCommand create = new SQLiteCommand("CREATE TABLE IF NOT EXISTS reports (id TEXT PRIMARY KEY, dateTime TEXT, feedbackTime TEXT, sender TEXT, subject TEXT, status TEXT, statusToDisplay TEXT)", dbConnection))
+                create.ExecuteNonQuery();
+            databaseOpened = true;
+            loadReports();
+            if (!eventHandlerSet) bindableReportsList.Removing += listChangeHandler;
+            eventHandlerSet = true;
         }
 
         private void cleanReports()
@@ -124,10 +162,36 @@ namespace ObveNo
         }
         private void loadReports()
         {
+            List<userReport> stored = new List<userReport>();
+            using (SQLiteCommand select = new SQLiteCommand("SELECT id, dateTime, feedbackTime, sender, subject, status, statusToDisplay FROM reports", dbConnection))
+            using (SQLiteDataReader reader = select.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    stored.Add(new userReport
+                    {
+                        id = reader.GetString(0),
+                        dateTime = DateTime.Parse(reader.GetString(1), null, DateTimeStyles.RoundtripKind),
+                        feedbackTime = reader.IsDBNull(2) ? (DateTime?)null : DateTime.Parse(reader.GetString(2), null, DateTimeStyles.RoundtripKind),
+                        sender = reader.IsDBNull(3) ? null : reader.GetString(3),
+                        subject = reader.IsDBNull(4) ? null : reader.GetString(4),
+                        status = reader.IsDBNull(5) ? null : reader.GetString(5),
+                        statusToDisplay = reader.IsDBNull(6) ? null : reader.GetString(6)
+                    });
+                }
+            }
+            reportsMem.Clear();
+            foreach (userReport report in stored) reportsMem[report.id] = report;
+            changeList(() =>
+            {
+                bindableReportsList.Clear();
+                foreach (userReport report in stored) bindableReportsList.Add(report);
+            });
         }
         
         private void listChangeHandler(object sender, ListChangedEventArgs e)
         {
+            DeleteReport(bindableReportsList[e.NewIndex]);
         }
 
         private void setPeriodicClean()
@@ -150,17 +214,33 @@ namespace ObveNo
 
         internal void AddReport(userReport report)
         {
+            reportsMem[report.id] = report;
+            changeList(() => bindableReportsList.Add(report));
+            AddReportInDB(report);
         }
 
         internal void AddReportInDB(userReport report)
         {
+            using (SQLiteCommand insert = command("INSERT OR REPLACE INTO reports (id, dateTime, feedbackTime, sender, subject, status, statusToDisplay) VALUES (@id, @dateTime, @feedbackTime, @sender, @subject, @status, @statusToDisplay)", report))
+                insert.ExecuteNonQuery();
         }
         internal void UpdateReport(userReport report)
         {
+            userReport known = reportsMem[report.id];
+            known.status = report.status;
+            known.statusToDisplay = report.statusToDisplay;
+            known.feedbackTime = report.feedbackTime;
+            changeList(() => bindableReportsList.ResetItem(bindableReportsList.IndexOf(known)));
+            using (SQLiteCommand update = command("UPDATE reports SET status = @status, statusToDisplay = @statusToDisplay, feedbackTime = @feedbackTime WHERE id = @id", known))
+                update.ExecuteNonQuery();
         }
 
+        // Called while the report leaves bindableReportsList.
         internal void DeleteReport(userReport report)
         {
+            reportsMem.Remove(report.id);
+            using (SQLiteCommand delete = command("DELETE FROM reports WHERE id = @id", report))
+                delete.ExecuteNonQuery();
         }
         
         internal void closeDatabase()

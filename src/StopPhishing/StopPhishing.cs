@@ -227,6 +227,7 @@ namespace StopPhishing
         internal static void OnReportStatus(SocketIOResponse response)
         {
             AddinModule.DebugWriteLine("SocketIO - OnReportStatus", false);
+            OnReportUpdate(null, new onReportUpdateEventArgs() { update = JObject.Parse(response.GetValue<Object>(0).ToString()) });
         }
         /// <summary>
         /// The server asked to close. A reconnect follows after 30 seconds.
@@ -1283,7 +1284,9 @@ namespace StopPhishing
             // Setting -1 afterwards keeps a later decrement from reaching 0 again and calling
             // Start a second time, which would throw.
             int expecting = uriStringArray.Count;
-            foreach (string originalUri in uriStringArray)
+            // The loop walks a copy: the last callback hands the result on, and the caller then
+            // refills the set it passed in, maybe before this loop has ended.
+            foreach (string originalUri in uriStringArray.ToList())
             {
                 try
                 {
