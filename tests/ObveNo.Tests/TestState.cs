@@ -34,7 +34,7 @@ namespace ObveNo.Tests
             // each run starts from the settings' defaults
             string settings = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             foreach (string company in Directory.GetDirectories(settings))
-                foreach (string folder in Directory.GetDirectories(company, "ObveNo.Tests*"))
+                foreach (string folder in Directory.GetDirectories(company, "xunit.console*"))
                     Directory.Delete(folder, true);
         }
 
