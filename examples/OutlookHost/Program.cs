@@ -34,7 +34,9 @@ namespace OutlookHost
                 foreach (ADXRibbonButton button in module.FindComponents<ADXRibbonButton>())
                 {
                     var control = new Button { Text = button.Caption, AutoSize = true };
-                    control.Click += (_, __) => button.Click();
+                    // Under Mono a dialog that is disposed instead of closed (Settings' Save) leaves the
+                    // windows that it disabled disabled; the mail client takes its window back.
+                    control.Click += (_, __) => { button.Click(); window.Enabled = true; };
                     ribbon.Controls.Add(control);
                 }
                 module.RaiseStartupComplete();
@@ -47,6 +49,8 @@ namespace OutlookHost
                     events.RaiseExplorerSelectionChange(new Outlook.Explorer(mail));
             };
             window.FormClosing += (s, e) => module.RaiseBeginShutdown();
+            // An exception in one of the add-in's windows does not end the mail client.
+            Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, window.Text);
             Application.Run(window);
         }
     }

@@ -8,7 +8,8 @@ const { Server } = require('socket.io');
 const { xxHash32 } = require('js-xxhash');
 
 const data = require(path.join(__dirname, 'data.json'));
-const now = () => Math.floor(Date.now() / 1000);
+// Seconds with milliseconds as a fraction, so that two changes in one second keep their order.
+const now = () => Date.now() / 1000;
 const startTime = now();
 
 let nextId = 1;
@@ -91,7 +92,7 @@ const server = http.createServer(async (req, res) => {
     case 'GET /api/urldb/update': {
       const since = Number(url.searchParams.get('since'));
       if (!(since >= startTime)) return send(res, 204);
-      return send(res, 200, changes.filter((c) => c.time >= since));
+      return send(res, 200, changes.filter((c) => c.time > since));
     }
     case 'GET /api/stopphishing':
       return send(res, 200, lookup(Number(url.searchParams.get('hash32_gsb_base'))));
