@@ -143,8 +143,6 @@ namespace ObveNo.Tests
             string error = null;
             bool closed = false;
             ParametersForm settings = null;
-            // Save disposes the dialog; under Mono that does not end ShowDialog, so a disposed
-            // dialog counts as closed.
             Ui.Run(() => { ClickRibbon("Settings"); closed = true; }, form =>
             {
                 settings = form as ParametersForm ?? settings;
@@ -160,7 +158,7 @@ namespace ObveNo.Tests
                 Ui.Get<Button>(settings, "button1").PerformClick();
                 error = Ui.Get<Label>(settings, "ErrorMessageLabel").Text;
                 if (!settings.IsDisposed) settings.Close();
-            }, () => closed || (settings != null && settings.IsDisposed));
+            }, () => closed);
             return error;
         }
 
