@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using ObveNo.Properties;
@@ -37,7 +38,7 @@ namespace ObveNo
                 Properties.Settings.Default.Reminder = false;
 
             UserNameTextBox.Text = Properties.Settings.Default.UserName;
-            PasswordTextBox.Text = Properties.Settings.Default.Password;
+            PasswordTextBox.Text = storedPassword();
             ReminderFrequencyTrackBar.Value = Properties.Settings.Default.ReminderFrequency;
             ReminderCheckBox.Checked = Properties.Settings.Default.Reminder;
             CGUCheckBox.Checked = Properties.Settings.Default.CGU;
@@ -55,6 +56,20 @@ namespace ObveNo
         {
             var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
             return Convert.ToBase64String(plainTextBytes);
+        }
+
+        // The password is kept encrypted for the current Windows user; a value saved before that
+        // (or the empty default) is taken as it stands.
+        private static string storedPassword()
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Properties.Settings.Default.Password), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return Properties.Settings.Default.Password;
+            }
         }
 
         private bool checkUserNamePassword(string username, string password)
@@ -96,7 +111,7 @@ namespace ObveNo
         private void ParametersForm_SaveSettings(object sender, EventArgs e)
         {
             Properties.Settings.Default.UserName = UserNameTextBox.Text;
-            Properties.Settings.Default.Password = PasswordTextBox.Text;
+            Properties.Settings.Default.Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(PasswordTextBox.Text), null, DataProtectionScope.CurrentUser));
             Properties.Settings.Default.OneClickReport = OneClickReportCheckBox.Checked;
             Properties.Settings.Default.Reminder = ReminderCheckBox.Checked;
             Properties.Settings.Default.FirstTime = false;
@@ -122,10 +137,9 @@ namespace ObveNo
                 else
                 {
                     displayErrorOnCredentials(Properties.Resources.credentialsTitle, Properties.Resources.credentialsMessage);
-                    Properties.Settings.Default.AccountSet = true;
+                    Properties.Settings.Default.AccountSet = false;
                     Properties.Settings.Default.Save();
                     UserNameTextBox.Focus();
-                    Dispose();
                     return;
                 }
 
@@ -153,7 +167,9 @@ namespace ObveNo
             }
             else
             {
-                ReminderFrequencyTrackBar.Value = Properties.Settings.Default.ReminderFrequency;
+                // A frequency the user has just chosen on the slider is kept.
+                if (ReminderFrequencyTrackBar.Value == 0)
+                    ReminderFrequencyTrackBar.Value = Properties.Settings.Default.ReminderFrequency;
                 if (ReminderFrequencyTrackBar.Value == 1)
                     FrequencyLabel.Text = ResManager.GetString("reminderEveryDay");
                 else
@@ -210,7 +226,7 @@ namespace ObveNo
             else
             {
                 Properties.Settings.Default.AccountSet =
-                    checkUserNamePassword(Properties.Settings.Default.UserName, Properties.Settings.Default.Password);
+                    checkUserNamePassword(Properties.Settings.Default.UserName, storedPassword());
                 Properties.Settings.Default.Save();
             }
         }
@@ -227,7 +243,7 @@ namespace ObveNo
             else
             {
                 Properties.Settings.Default.AccountSet =
-                    checkUserNamePassword(Properties.Settings.Default.UserName, Properties.Settings.Default.Password);
+                    checkUserNamePassword(Properties.Settings.Default.UserName, storedPassword());
                 Properties.Settings.Default.Save();
             }
         }

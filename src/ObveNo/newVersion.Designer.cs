@@ -70,10 +70,10 @@ namespace ObveNo
             // 
             // newVersion
             // 
-            this.AcceptButton = this.cancelButton;
+            this.AcceptButton = this.downloadButton;
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.CancelButton = this.downloadButton;
+            this.CancelButton = this.cancelButton;
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.downloadButton);
             this.Controls.Add(this.cancelButton);

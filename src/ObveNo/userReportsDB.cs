@@ -299,13 +299,13 @@ namespace ObveNo
 
             protected override ListSortDirection SortDirectionCore
             {
-                get { return base.SortDirectionCore; }
+                get { return sortDirectionValue; }
                 
             }
 
             protected override PropertyDescriptor SortPropertyCore
             {
-                get { return base.SortPropertyCore; }
+                get { return sortPropertyValue; }
 
             }
 
@@ -355,6 +355,8 @@ namespace ObveNo
 
                 }
 
+                // The items were reordered in place: a bound grid reads them again.
+                OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
             }
         }
 

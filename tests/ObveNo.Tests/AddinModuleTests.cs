@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using ObveNo.Properties;
@@ -128,7 +129,9 @@ namespace ObveNo.Tests
                 notice = form as newVersion;
                 if (notice == null) return;
                 enabledBefore = AddinModule.timerOnUpdate.Enabled;
-                Ui.Get<Button>(notice, "cancelButton").PerformClick();
+                // the user presses Escape (were it Download, opening the page would throw here)
+                try { typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(notice, new object[] { Keys.Escape }); }
+                catch (TargetInvocationException) { }
                 enabledAfter = AddinModule.timerOnUpdate.Enabled;
             }, () => notice != null);
 
@@ -137,11 +140,12 @@ namespace ObveNo.Tests
             Assert.False(enabledAfter);
         }
 
-        // Opens Settings from the ribbon, fills the form and saves it; returns the error label's text.
-        private string SaveSettings(string userName, string password, bool acceptTerms, Action<Form> onMessageBox)
+        // Opens Settings from the ribbon, fills the form and saves it; returns the error label's text,
+        // the password the form showed, whether it stayed open and AccountSet just after the save.
+        private (string error, string shownPassword, bool keptOpen, bool accountSet) SaveSettings(string userName, string password, bool acceptTerms, Action<Form> onMessageBox)
         {
-            string error = null;
-            bool closed = false;
+            string error = null, shownPassword = null;
+            bool closed = false, keptOpen = false, accountSet = false;
             ParametersForm settings = null;
             Ui.Run(() => { ClickRibbon("Settings"); closed = true; }, form =>
             {
@@ -152,14 +156,17 @@ namespace ObveNo.Tests
                     form.DialogResult = DialogResult.OK;
                     return;
                 }
+                shownPassword = Ui.Get<TextBox>(settings, "PasswordTextBox").Text;
                 Ui.Get<TextBox>(settings, "UserNameTextBox").Text = userName;
                 Ui.Get<TextBox>(settings, "PasswordTextBox").Text = password;
                 Ui.Get<CheckBox>(settings, "CGUCheckBox").Checked = acceptTerms;
                 Ui.Get<Button>(settings, "button1").PerformClick();
                 error = Ui.Get<Label>(settings, "ErrorMessageLabel").Text;
-                if (!settings.IsDisposed) settings.Close();
+                accountSet = Settings.Default.AccountSet;
+                keptOpen = !settings.IsDisposed;
+                if (keptOpen) settings.Close();
             }, () => closed);
-            return error;
+            return (error, shownPassword, keptOpen, accountSet);
         }
 
         [Fact]
@@ -171,14 +178,40 @@ namespace ObveNo.Tests
             Assert.False(Settings.Default.CGU);
             Assert.False(Settings.Default.AccountSet);
             Assert.Equal("alice@example.com", Settings.Default.UserName);
+            Assert.DoesNotContain("correct horse", Settings.Default.Password);
 
-            Assert.Equal(Resources.credentialsMessage, SaveSettings("alice@example.com", "wrong", true, form => { }));
+            // a wrong password: the form stays open with the error, and the account is not set
+            var wrong = SaveSettings("alice@example.com", "wrong", true, form => { });
+            Assert.Equal(Resources.credentialsMessage, wrong.error);
+            Assert.Equal("correct horse", wrong.shownPassword);
+            Assert.True(wrong.keptOpen);
+            Assert.False(wrong.accountSet);
             Assert.True(Settings.Default.CGU);
-            Assert.Equal("wrong", Settings.Default.Password);
-            Assert.True(Settings.Default.AccountSet);
+            Assert.False(Settings.Default.AccountSet);
 
-            Assert.Equal("", SaveSettings("alice@example.com", "correct horse", true, form => { }));
+            var right = SaveSettings("alice@example.com", "correct horse", true, form => { });
+            Assert.Equal("", right.error);
+            Assert.Equal("wrong", right.shownPassword);
+            Assert.False(right.keptOpen);
             Assert.True(Settings.Default.AccountSet);
+        }
+
+        [Fact]
+        public void ReminderSlider_MovedUpFromNever_KeepsTheChosenFrequency()
+        {
+            int frequency = -1;
+            bool reminder = false, closed = false;
+            Ui.Run(() => { ClickRibbon("Settings"); closed = true; }, form =>
+            {
+                var slider = Ui.Get<TrackBar>(form, "ReminderFrequencyTrackBar");
+                Ui.Get<CheckBox>(form, "ReminderCheckBox").Checked = false;
+                slider.Value = 10;
+                frequency = slider.Value;
+                reminder = Ui.Get<CheckBox>(form, "ReminderCheckBox").Checked;
+                form.Close();
+            }, () => closed);
+            Assert.Equal(10, frequency);
+            Assert.True(reminder);
         }
 
         [Fact]

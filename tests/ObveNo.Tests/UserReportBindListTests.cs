@@ -36,11 +36,17 @@ namespace ObveNo.Tests
             {
                 Report("a", 3, 11, "x"), Report("b", 1, null, "x"), Report("c", 2, 10, "x")
             });
+            int resets = 0;
+            list.ListChanged += (s, e) => resets += e.ListChangedType == ListChangedType.Reset ? 1 : 0;
 
             // a and c compare by feedback time (c first); b has none and compares by date
             Assert.Equal("b,c,a", Sorted(list, "feedbackTime", ListSortDirection.Ascending));
             Assert.Equal("a,c,b", Sorted(list, "dateTime", ListSortDirection.Descending));
             Assert.True(((IBindingList)list).IsSorted);
+            // a bound grid is told to read the rows again, and reads how they are sorted
+            Assert.Equal(2, resets);
+            Assert.Equal(ListSortDirection.Descending, ((IBindingList)list).SortDirection);
+            Assert.Equal("dateTime", ((IBindingList)list).SortProperty.Name);
         }
 
         [Fact]
