@@ -406,6 +406,9 @@ namespace StopPhishing
             }
         }
 
+        // Failed full downloads in a row; after ten the download is given up.
+        static int attempts = 0;
+
         /// <summary>
         /// Calls Stop first, which sets shutdown and drops the socket, so no push updates mix into
         /// the full load. After the load the callback (updatePhishingDatabase) reconnects. On a
@@ -414,7 +417,6 @@ namespace StopPhishing
         static async void downloadDatabase(Action callback=null)
         {
             Boolean callbacked = false;
-            int attempts = 0;
 
             try
             {
@@ -425,9 +427,10 @@ namespace StopPhishing
                 var responseTask = client.GetAsync(Resources.UrlDatabase);
                 Boolean completed = responseTask.Wait(120000);
                 // A full download is accepted on 200, or on 202 once the request has finished.
-                if ((!completed && (responseTask?.IsCompleted ?? false) && responseTask.Result?.StatusCode == System.Net.HttpStatusCode.Accepted) || responseTask.Result?.StatusCode == System.Net.HttpStatusCode.OK)
+                if ((completed && (responseTask?.IsCompleted ?? false) && responseTask.Result?.StatusCode == System.Net.HttpStatusCode.Accepted) || responseTask.Result?.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     AddinModule.DebugWriteLine("DownloadDatabase - request success", false);
+                    attempts = 0;
                     var content = await responseTask.Result.Content.ReadAsStringAsync();
                     BlockingCollectionQueue.Enqueue(()=>
                     {
@@ -454,6 +457,7 @@ namespace StopPhishing
             catch (Exception e)
             {
                 AddinModule.DebugWriteLine("DownloadDatabase - Exception:" + e.Message + " Trace:" + e.StackTrace, false);
+                if (!callbacked) await Task.Delay(60000);
                 if (!callbacked) callback?.Invoke();
             }
         }
@@ -1019,6 +1023,7 @@ namespace StopPhishing
                             break;
                         default:
                             AddinModule.DebugWriteLine("checkHostHash - unexpected response :" + response.StatusCode, false);
+                            onPhishingCallback(0);
                             break;
                     }
                 }
@@ -1026,6 +1031,7 @@ namespace StopPhishing
             catch (Exception e)
             {
                 AddinModule.DebugWriteLine("checkHostHash : Exception calling StopPhishing API :" + e.Message, false);
+                onPhishingCallback(0);
                 return;
             }
         }
@@ -1304,21 +1310,28 @@ namespace StopPhishing
                     if (inspectedUri.Length > 0)
                     checkURL(inspectedUri, (uint hash) =>
                     {
-                        expecting--;
-                        if (hash != 0)
+                        // Online lookups call back from pool threads of their own, maybe at the
+                        // same time: one callback at a time counts and adds.
+                        lock (phishingUris)
                         {
-                            phishingDetected = true;
-                            phishingUris.Add(inspectedUri);
-                            lastPhishingUris.Add(inspectedUri);
-                            lastPhishingHash.Add(hash);
-                            AddinModule.DebugWriteLine("checkURLs - PHISHING DETECTED - URL : " + inspectedUri, false);
-                        }
-                        if (expecting==0)
-                        {
-                            expecting = -1;
-                            t.Start();
+                            expecting--;
+                            if (hash != 0)
+                            {
+                                phishingDetected = true;
+                                phishingUris.Add(inspectedUri);
+                                lastPhishingUris.Add(inspectedUri);
+                                lastPhishingHash.Add(hash);
+                                AddinModule.DebugWriteLine("checkURLs - PHISHING DETECTED - URL : " + inspectedUri, false);
+                            }
+                            if (expecting==0)
+                            {
+                                expecting = -1;
+                                t.Start();
+                            }
                         }
                     });
+                    // An empty link has nothing to check: it counts as a clean answer.
+                    else lock (phishingUris) if (--expecting == 0) { expecting = -1; t.Start(); }
                 }
                 catch (Exception e)
                 {
@@ -1417,7 +1430,12 @@ namespace StopPhishing
                 for (int i = 0; i < nbElement; i++)
                 {
                     if (start < t.Count)
-                        t.Remove(t.ElementAt(start));
+                    {
+                        // by position: Remove(value) would drop an earlier equal item
+                        LinkedListNode<string> node = t.First;
+                        for (int j = 0; j < start; j++) node = node.Next;
+                        t.Remove(node);
+                    }
                 }
                 return new myArray(r);
             }
@@ -1444,6 +1462,8 @@ namespace StopPhishing
                     foreach (uint hash in lastPhishingHash)
                     {
                         uint[] ids;
+                        // under the database lock, like every other change of the maps
+                        lock (lockDBMT)
                         if (hashLinkArray.TryGetValue(hash, out ids))
                         {
                             if (ids.Length > 0)

@@ -16,6 +16,7 @@ let nextId = 1;
 const links = new Map();   // link (host[:port]/path[?query]) -> { id, hash, host, exactUrls, time }
 const changes = [];        // records since startTime, in order
 const falsePositives = [];
+const failures = new Map(); // path -> the status it answers with instead (0: the connection is dropped)
 
 // The host as the add-in's normalizeHostName gives it: lower case, without "www.".
 const hostOf = (link) => link.split(/[/?]/)[0].split(':')[0].toLowerCase().replace(/^www\./, '');
@@ -65,6 +66,7 @@ function checkAccount(req) {
 }
 
 function send(res, status, body) {
+  status = res.failure || status;
   if (body === undefined) {
     res.writeHead(status);
     return res.end();
@@ -86,6 +88,8 @@ function readJson(req) {
 const server = http.createServer(async (req, res) => {
   const url = new URL(req.url, 'http://127.0.0.1');
   const route = req.method + ' ' + url.pathname;
+  if (failures.get(url.pathname) === 0) return req.socket.destroy();
+  res.failure = failures.get(url.pathname);
   switch (route) {
     case 'GET /api/urldb':
       return send(res, 200, [...links.values()].map((l) => record(l, '1')));
@@ -129,6 +133,12 @@ const server = http.createServer(async (req, res) => {
     case 'POST /admin/close':
       io.emit('close');
       return send(res, 200, {});
+    case 'POST /admin/fail': {
+      const body = await readJson(req);
+      if (!body || !body.path) return send(res, 400);
+      if (body.status === undefined) failures.delete(body.path); else failures.set(body.path, body.status);
+      return send(res, 200, body);
+    }
     case 'GET /admin/falsepositives':
       return send(res, 200, falsePositives);
     default:

@@ -38,6 +38,14 @@ namespace ObveNo.Tests
             TestState.Drain();
         }
 
+        // The backend answers requests on path with status (0 drops them) while action runs.
+        private static void Failing(string path, int status, Action action)
+        {
+            BackendFixture.Admin("/admin/fail", new { path, status });
+            try { action(); }
+            finally { BackendFixture.Admin("/admin/fail", new { path }); }
+        }
+
         private static HashSet<string> Check(params string[] urls)
         {
             var set = new HashSet<string>(urls);
@@ -90,6 +98,25 @@ namespace ObveNo.Tests
         }
 
         [Fact]
+        public void Start_TakesAFullDatabaseServedWith202()
+        {
+            Failing("/api/urldb", 202, StartAndWaitForSync);
+        }
+
+        [Fact]
+        public void FailedFullDownload_TriesAgainOnlyAfterAMinute()
+        {
+            int retries = 0;
+            Failing("/api/urldb", 0, () =>
+            {
+                // off xunit's context, which would wait for the async void method to end
+                System.Threading.Tasks.Task.Run(() => TestState.Call("downloadDatabase", (Action)(() => retries++))).Wait();
+                System.Threading.Thread.Sleep(2000);
+            });
+            Assert.Equal(0, retries);
+        }
+
+        [Fact]
         public void Check_ReportsThePhishingLinksOfAMail()
         {
             StartAndWaitForSync();
@@ -119,6 +146,19 @@ namespace ObveNo.Tests
                 Check("http://secure-bank.example/update/form?id=7", "http://secure-bank.example/update/other"));
             Assert.Equal(new[] { "http://track.example/c?id=42" },
                 Check("http://track.example/c?id=42", "http://track.example/c/d?id=42"));
+        }
+
+        [Fact]
+        public void Check_AnswersCleanAtOnce_WhenTheLookupFails()
+        {
+            StartAndWaitForSync();
+            foreach (int status in new[] { 500, 0 })
+                Failing("/api/stopphishing", status, () =>
+                {
+                    var check = stopPhishing.checkURLs(new HashSet<string> { "http://phish-login.example/account/verify/" }, found => { });
+                    Assert.True(check.Wait(10000), "no answer with status " + status);
+                    Assert.Empty(check.Result);
+                });
         }
 
         [Fact]
