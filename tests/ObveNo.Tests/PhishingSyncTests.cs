@@ -109,8 +109,10 @@ namespace ObveNo.Tests
             int retries = 0;
             Failing("/api/urldb", 0, () =>
             {
-                // off xunit's context, which would wait for the async void method to end
-                System.Threading.Tasks.Task.Run(() => TestState.Call("downloadDatabase", (Action)(() => retries++))).Wait();
+                // on a thread of its own: xunit's context would wait for the async void method to end
+                var call = new System.Threading.Thread(() => TestState.Call("downloadDatabase", (Action)(() => retries++)));
+                call.Start();
+                call.Join();
                 System.Threading.Thread.Sleep(2000);
             });
             Assert.Equal(0, retries);
