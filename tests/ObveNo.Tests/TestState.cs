@@ -56,6 +56,9 @@ namespace ObveNo.Tests
         internal static void Reset()
         {
             stopPhishing.Stop();
+            // The disconnect that Stop waits for runs its handler once Stop lets go of the socket's
+            // lock: that handler must still see shutdown set, or it queues a reconnect.
+            BackendFixture.Eventually(() => !Field<bool>("socketConnected"), 5);
             Drain();
             HashLinkArray.Clear();
             HashLinkById.Clear();
