@@ -35,7 +35,7 @@ namespace StopPhishing
         static Boolean  socketConnected=false;
         static Boolean socketConnecting = false;
 
-        static System.Timers.Timer updateTimer = null;
+        static System.Timers.Timer clearCacheTimer = null;
         static double latestTimeStamp
         {
             // The setter below saves settings immediately, so the sync resume point survives a
@@ -83,10 +83,10 @@ namespace StopPhishing
         /// </summary>
         internal static bool? AlreadyChecked(string mailId)
         {
-            if (checkedMailIds.TryGetValue(mailId, out cachedCheck cC))
+            if (checkedMailIds.TryGetValue(mailId, out cachedCheck cached))
             {
-                // check time between DateTime.Now and cC.dateTime
-                if ((DateTime.UtcNow - cC.dateTime).TotalSeconds < 120) return cC.positive;
+                // check time between DateTime.Now and cached.dateTime
+                if ((DateTime.UtcNow - cached.dateTime).TotalSeconds < 120) return cached.positive;
                 // delete entry
                 else checkedMailIds.Remove(mailId);
             }
@@ -97,29 +97,29 @@ namespace StopPhishing
             lastMailIdChecked = mailId;
             // An unchanged result keeps its original time, so repeated checks do not extend its
             // 120-second lifetime.
-            if (checkedMailIds.TryGetValue(mailId, out cachedCheck cC))
+            if (checkedMailIds.TryGetValue(mailId, out cachedCheck cached))
             {
                 // nothing to do
-                if (cC.positive == positive) return;
-                cC.positive = positive;
-                cC.dateTime = DateTime.UtcNow;
-                checkedMailIds[mailId] = cC;
+                if (cached.positive == positive) return;
+                cached.positive = positive;
+                cached.dateTime = DateTime.UtcNow;
+                checkedMailIds[mailId] = cached;
             }
             else
             {
                 checkedMailIds.Add(mailId, new cachedCheck(positive));
             }
-            if (updateTimer == null) setClearCacheTimer();
+            if (clearCacheTimer == null) setClearCacheTimer();
         }
         static void setClearCacheTimer()
         {
             // setup timer
-            if (updateTimer == null)
+            if (clearCacheTimer == null)
             {
-                updateTimer = new System.Timers.Timer();
-                updateTimer.Interval = 900000; // 15 minutes
-                updateTimer.Elapsed += new System.Timers.ElapsedEventHandler(clearCheckCache);
-                updateTimer.Enabled = true;
+                clearCacheTimer = new System.Timers.Timer();
+                clearCacheTimer.Interval = 900000; // 15 minutes
+                clearCacheTimer.Elapsed += new System.Timers.ElapsedEventHandler(clearCheckCache);
+                clearCacheTimer.Enabled = true;
             }
         }
         static void clearCheckCache(Object source, ElapsedEventArgs e)
@@ -975,12 +975,12 @@ namespace StopPhishing
 
                                     var hostnameProp = JSONresponse.Property("hostname");
                                     JArray hostnameArray = (JArray)hostnameProp.Value;
-                                    foreach (JObject prevHostnameHash in hostnameArray)
+                                    foreach (JObject hostnameHash in hostnameArray)
                                     {
-                                        if ((uint)prevHostnameHash.Property("hash32_hostname").Value == hostHash)
+                                        if ((uint)hostnameHash.Property("hash32_hostname").Value == hostHash)
                                         {
                                             // do we have information on the url as well?
-                                            if (prevHostnameHash.TryGetValue("hash32_url", out JToken hash32_url))
+                                            if (hostnameHash.TryGetValue("hash32_url", out JToken hash32_url))
                                             {
                                                 AddinModule.DebugWriteLine("checkHostHash - Grey listed hostname - hashFullCanonLink:" + hashFullCanonLink, false);
                                                 JArray hash32_url_Array = JArray.FromObject(hash32_url);
@@ -1162,17 +1162,17 @@ namespace StopPhishing
             }
         }
 
-        internal static void checkURL(string uriASstring, Action<uint> onPhishingCallback)
+        internal static void checkURL(string uriString, Action<uint> onPhishingCallback)
         {
             // Set to false just before the callback is handed on. The catch below then calls it
             // only if the exception came earlier, so the callback runs at most once from here.
             Boolean called = true;
             try
             {
-                uriASstring = uriASstring.Trim();
-                uriASstring = uriASstring.Trim(">".ToCharArray());
-                AddinModule.DebugWriteLine("checkURL - in - Thread Id : " + Thread.CurrentThread.ManagedThreadId + " Check:" + uriASstring, false);
-                Uri uri = new Uri(uriASstring);
+                uriString = uriString.Trim();
+                uriString = uriString.Trim(">".ToCharArray());
+                AddinModule.DebugWriteLine("checkURL - in - Thread Id : " + Thread.CurrentThread.ManagedThreadId + " Check:" + uriString, false);
+                Uri uri = new Uri(uriString);
                 if (uri != null)
                 {
                     // Only http and https links are checked. Any other scheme is reported clean.
@@ -1490,19 +1490,19 @@ namespace StopPhishing
                     }
 
                     //////////// send Request REST /////////////////
-                    JObject myObject = new JObject();
-                    myObject.Add("phishingLinks", new JArray(lastPhishingUris));
-                    myObject.Add("phishingHashes", new JArray(lastPhishingHash));
-                    myObject.Add("falsePositiveEmail", true);
+                    JObject falsePositiveReport = new JObject();
+                    falsePositiveReport.Add("phishingLinks", new JArray(lastPhishingUris));
+                    falsePositiveReport.Add("phishingHashes", new JArray(lastPhishingHash));
+                    falsePositiveReport.Add("falsePositiveEmail", true);
 
 
                     var client = new System.Net.Http.HttpClient();
                     client.Timeout = TimeSpan.FromMinutes(2);
-                    var contentToSend = new StringContent(myObject.ToString(), Encoding.UTF8, "application/json");
+                    var contentToSend = new StringContent(falsePositiveReport.ToString(), Encoding.UTF8, "application/json");
                     string xUserAgent = "Plugin Outlook - Version " + AddinModule.CurrentInstance.AddinName + " Webmail none - " + Application.ProductName + " v" + Application.ProductVersion;
                     client.DefaultRequestHeaders.Add("x-user-agent", xUserAgent);
 
-                    AddinModule.DebugWriteLine("FalsePositive - request content : " + myObject.ToString(), false);
+                    AddinModule.DebugWriteLine("FalsePositive - request content : " + falsePositiveReport.ToString(), false);
                     try
                     {
                         var response = await client.PostAsync(Resources.UrlFalsePositive, contentToSend);
