@@ -397,15 +397,13 @@ namespace ObveNo
                         // whatever the dateTimes; feedback 10:00 vs null falls back to dateTime.
                         comparer = (a, b) =>
                         {
-                            DateTime aa = a.dateTime;
-                            DateTime bb = b.dateTime;
                             if ((a.feedbackTime != null) && (b.feedbackTime != null) && (a.feedbackTime != b.feedbackTime))
                             {
                                 return (a.feedbackTime < b.feedbackTime) ? -1 : ((a.feedbackTime > b.feedbackTime) ? 1 : 0);
                             }
                             else
                             {
-                                return (aa < bb) ? -1 : ((aa > bb) ? 1 : 0);
+                                return (a.dateTime < b.dateTime) ? -1 : ((a.dateTime > b.dateTime) ? 1 : 0);
                             }
                         };
                         break; 

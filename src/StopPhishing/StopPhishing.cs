@@ -677,7 +677,7 @@ namespace StopPhishing
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 Uri assemblyUri = new Uri(assembly.CodeBase);
 
-                string path = Path.GetDirectoryName(assemblyUri.LocalPath.ToString()) + @"\urldb.bin";
+                string path = Path.GetDirectoryName(assemblyUri.LocalPath) + @"\urldb.bin";
                 FileInfo fi = new FileInfo(path);
                 if (fi != null && fi.Exists)
                 {
@@ -788,7 +788,7 @@ namespace StopPhishing
                     Assembly assembly = Assembly.GetExecutingAssembly();
                     Uri assemblyUri = new Uri(assembly.CodeBase);
 
-                    string path = Path.GetDirectoryName(assemblyUri.LocalPath.ToString()) + @"\urldb.bin";
+                    string path = Path.GetDirectoryName(assemblyUri.LocalPath) + @"\urldb.bin";
                     FileInfo fi = new FileInfo(path);
                     using (FileStream f = fi.Open(FileMode.Create))
                     using (BinaryWriter writer = new BinaryWriter(f))
@@ -1043,8 +1043,7 @@ namespace StopPhishing
                 var hasher = new XXH32();
                 byte[] input = Encoding.ASCII.GetBytes(stringForHash);
                 hasher.Update(input, 0, input.Length);
-                uint hashCanonLink = hasher.Digest();
-                return hashCanonLink;
+                return hasher.Digest();
             }
             catch (Exception e)
             {
@@ -1264,7 +1263,6 @@ namespace StopPhishing
         internal static Task<HashSet<String>> checkURLs(HashSet<string> uriStringArray, Action<HashSet<String>> onPhishingCallback)
         {
             HashSet<String> phishingUris = new HashSet<String>();
-            phishingUris.Clear();
             // The task is created unstarted. It only runs once every URL has answered, and then it
             // hands the result set to the caller's callback.
             Task<HashSet<String>> t = new Task<HashSet<string>>(() =>
