@@ -425,7 +425,7 @@ namespace StopPhishing
                 var client = new System.Net.Http.HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(2);
                 var responseTask = client.GetAsync(Resources.UrlDatabase);
-                Boolean completed = responseTask.Wait(120000);
+                Boolean completed = responseTask.Wait(client.Timeout);
                 // A full download is accepted on 200, or on 202 once the request has finished.
                 if ((completed && (responseTask?.IsCompleted ?? false) && responseTask.Result?.StatusCode == System.Net.HttpStatusCode.Accepted) || responseTask.Result?.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -1101,7 +1101,7 @@ namespace StopPhishing
                             return true;
                         }
                     }
-                    // try multiple combinations upt to 3 iterations
+                    // try multiple combinations up to 3 iterations
                     myArray pathArray = new myArray(path.Split('/'));
                     // remove leading and trailing empty path
                     if (pathArray.First().Length == 0) pathArray.Shift();
