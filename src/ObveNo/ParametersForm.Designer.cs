@@ -153,7 +153,7 @@ namespace ObveNo
             this.ReminderFrequencyTrackBar.TickFrequency = 5;
             this.ReminderFrequencyTrackBar.TickStyle = System.Windows.Forms.TickStyle.Both;
             this.ReminderFrequencyTrackBar.Value = settings.ReminderFrequency;
-            this.ReminderFrequencyTrackBar.ValueChanged += new System.EventHandler(this.trackBar1_ValueChanged);
+            this.ReminderFrequencyTrackBar.ValueChanged += new System.EventHandler(this.ReminderFrequencyTrackBar_ValueChanged);
             // 
             // OneClickReportCheckBox
             // 

@@ -150,7 +150,7 @@ namespace ObveNo
             }
         }
 
-        private void trackBar1_ValueChanged(object sender, EventArgs e)
+        private void ReminderFrequencyTrackBar_ValueChanged(object sender, EventArgs e)
         {
             if (ReminderFrequencyTrackBar.Value == 0)
                 ReminderCheckBox.Checked = false;
