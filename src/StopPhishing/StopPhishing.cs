@@ -1305,8 +1305,7 @@ namespace StopPhishing
                     string decodedUri = WebUtility.UrlDecode(inspectedUri);
                     if (decodedUri != null && decodedUri.Length > 0) { inspectedUri = decodedUri; decodedUri = null; }
 
-                    if (inspectedUri.Length > 0)
-                    checkURL(inspectedUri, (uint hash) =>
+                    Action<uint> onAnswer = (uint hash) =>
                     {
                         // Online lookups call back from pool threads of their own, maybe at the
                         // same time: one callback at a time counts and adds.
@@ -1327,9 +1326,9 @@ namespace StopPhishing
                                 t.Start();
                             }
                         }
-                    });
+                    };
                     // An empty link has nothing to check: it counts as a clean answer.
-                    else lock (phishingUris) if (--expecting == 0) { expecting = -1; t.Start(); }
+                    if (inspectedUri.Length > 0) checkURL(inspectedUri, onAnswer); else onAnswer(0);
                 }
                 catch (Exception e)
                 {
